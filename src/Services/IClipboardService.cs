@@ -16,5 +16,5 @@ public interface IClipboardService
     /// <summary>
     /// Reads an image from what's currently in the clipboard, if there is one.
     /// </summary>
-    ClipboardImportPayload TryReadImage();
+    ClipboardImportPayload? TryReadImage();
 }

@@ -29,5 +29,5 @@ public interface IGifProvider
     /// <summary>
     /// Call only when CanResolveLink returned true for the same text.
     /// </summary>
-    Task<GifSearchResult> ResolveLinkAsync(string text, CancellationToken ct);
+    Task<GifSearchResult?> ResolveLinkAsync(string text, CancellationToken ct);
 }
