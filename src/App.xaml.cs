@@ -61,18 +61,15 @@ public partial class App : Application
         _hotkeyService = _services.GetRequiredService<IGlobalHotkeyService>();
         var settings = _settingsService.Current;
 
-        // The handler is attached only after a successful registration; on failure the tray icon
-        // stays the only way to open the picker.
-        if (_hotkeyService.Register(settings.HotkeyModifiers, settings.HotkeyKey))
+        // The handler is attached whatever the first registration returns, so a shortcut picked
+        // later in Settings opens the picker too; until then the tray icon is the way in.
+        _hotkeyService.HotkeyPressed += (_, _) =>
         {
-            _hotkeyService.HotkeyPressed += (_, _) =>
-            {
-                // The hotkey service may raise this event off the UI thread, so the toggle is
-                // marshalled onto the dispatcher before touching the window.
-                Dispatcher.Invoke(() => _pickerWindow!.ToggleVisibility());
-            };
-        }
-        else
+            // The hotkey service may raise this event off the UI thread, so the toggle is
+            // marshalled onto the dispatcher before touching the window.
+            Dispatcher.Invoke(() => _pickerWindow!.ToggleVisibility());
+        };
+        if (!_hotkeyService.Register(settings.HotkeyModifiers, settings.HotkeyKey))
         {
             MessageBox.Show(
                 $"Couldn't register the global hotkey ({GalteTix.Services.HotkeyFormatter.Format(settings.HotkeyModifiers, settings.HotkeyKey)}) - it may already be in use by another application. "
