@@ -31,7 +31,8 @@ public sealed partial class ClipboardService : IClipboardService
         // PNG section: preserves alpha and transparency for apps that ask for PNG.
         if (!ImageDecoding.IsGif(filePath))
         {
-            using var pngStream = new System.IO.MemoryStream();
+            // Not disposed here: the clipboard reads it when the data object is set and flushed below.
+            var pngStream = new System.IO.MemoryStream();
             var encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(frame));
             encoder.Save(pngStream);

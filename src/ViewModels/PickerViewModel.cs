@@ -273,10 +273,12 @@ public partial class PickerViewModel : ObservableObject
 
 		_isLoadingMore = true;
 		var queryAtStart = SearchText;
+		var searchAtStart = _searchCts;
 		try
 		{
 			var more = await provider.SearchAsync(queryAtStart, RemoteResultLimit, _remoteOffset, CancellationToken.None);
 			if (!string.Equals(queryAtStart, SearchText, StringComparison.Ordinal)) return; // stale: the user typed while this page loaded
+			if (!ReferenceEquals(searchAtStart, _searchCts)) return; // stale: the source changed or the search restarted
 
 			foreach (var result in more)
 			{
@@ -377,9 +379,10 @@ public partial class PickerViewModel : ObservableObject
 		}
 		finally
 		{
-			// Only the run that still owns _searchCts clears IsBusy. A superseded run finishing
-			// late must not clear the busy flag set by the newer search.
-			if (ReferenceEquals(_searchCts, cts)) IsBusy = false;
+			// The run that still owns _searchCts clears IsBusy, and so does a superseded run that no
+			// newer search replaced (eg. after a switch to Local). A superseded run finishing late
+			// must not clear the busy flag set by the newer search.
+			if (_searchCts == null || ReferenceEquals(_searchCts, cts)) IsBusy = false;
 		}
 	}
 
