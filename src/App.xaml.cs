@@ -72,7 +72,7 @@ public partial class App : Application
         if (!_hotkeyService.Register(settings.HotkeyModifiers, settings.HotkeyKey))
         {
             MessageBox.Show(
-                $"Couldn't register the global hotkey ({GalteTix.Services.HotkeyFormatter.Format(settings.HotkeyModifiers, settings.HotkeyKey)}) - it may already be in use by another application. "
+                $"Couldn't register the global hotkey ({HotkeyFormatter.Format(settings.HotkeyModifiers, settings.HotkeyKey)}) - it may already be in use by another application. "
                 + "You can still open the picker from the tray icon, or pick a different shortcut in Settings.",
                 "Dallaza's Meme Clipboard",
                 MessageBoxButton.OK,

@@ -32,7 +32,7 @@ public sealed partial class ClipboardService : IClipboardService
         if (!ImageDecoding.IsGif(filePath))
         {
             // Not disposed here: the clipboard reads it when the data object is set and flushed below.
-            var pngStream = new System.IO.MemoryStream();
+            var pngStream = new MemoryStream();
             var encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(frame));
             encoder.Save(pngStream);

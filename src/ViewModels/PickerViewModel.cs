@@ -48,7 +48,7 @@ public partial class PickerViewModel : ObservableObject
 		RefreshFavorites();
 	}
 
-	public event System.EventHandler? RequestClose;
+	public event EventHandler? RequestClose;
 
 	public ObservableCollection<MemeTileViewModel> Items { get; } = new();
 	public ObservableCollection<MemeTileViewModel> Favorites { get; } = new();
@@ -144,7 +144,7 @@ public partial class PickerViewModel : ObservableObject
 			StatusMessage = $"Copied {tile.DisplayName}";
 			// The picker is asked to close before any paste is sent, and the paste targets the
 			// active window.
-			RequestClose?.Invoke(this, System.EventArgs.Empty);
+			RequestClose?.Invoke(this, EventArgs.Empty);
 
 			switch (_settings.Current.InsertMode)
 			{
